@@ -74,6 +74,7 @@ public class Fe2WebApi
 		var validationErrors = _loginDetailsValidator.Validate(loginDetails).Errors;
 
 		return validationErrors
+			.DistinctBy(x => x.PropertyName)
 			.ToDictionary(x => x.PropertyName, x => x.ErrorMessage);
 	}
 
