@@ -30,6 +30,7 @@ public class SettingsHandler
 
     public string SettingsFilePath { get; }
     public Settings Settings { get; set; }
+    public event EventHandler? SettingsChanged;
 
     public void LoadSettings()
     {
@@ -76,6 +77,7 @@ public class SettingsHandler
         fileInfo.SetAccessControl(fileSecurity);
         
         Log.Information("Settings saved to {SettingsFilePath}", SettingsFilePath);
+        SettingsChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public bool CheckIfSettingsAreVaild()
