@@ -355,12 +355,12 @@ internal class SettingsViewModel : ViewModelBase, IDataErrorInfo
         get
         {
             // Validate the specific property
-            var errors = _validator.Validate(_settingsClone);
-            var failure = errors.Errors.FirstOrDefault(lol => lol.PropertyName == columnName);
+            var result = _validator.Validate(_settingsClone);
+            var failure = result.Errors.FirstOrDefault(error => error.PropertyName == columnName);
 
             if (failure != null)
             {
-                return _validator == null ? "" : failure.ErrorMessage;
+                return failure.ErrorMessage;
             }
 
             return "";

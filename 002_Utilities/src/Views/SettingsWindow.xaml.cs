@@ -34,7 +34,7 @@ public partial class SettingsWindow : Window
 
     private void ButtonChangePasswordClick(object sender, RoutedEventArgs e)
     {
-        var settingsDialog = new ChangeSettingsPasswordView(_settingsHandler);
-        settingsDialog.ShowDialog();
+        var changePasswordDialog = new ChangeSettingsPasswordView(_settingsHandler);
+        changePasswordDialog.ShowDialog();
     }
 }
